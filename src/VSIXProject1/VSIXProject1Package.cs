@@ -62,13 +62,13 @@ namespace VSIXProject1
 			{
 				ThreadHelper.ThrowIfNotOnUIThread("InitSearchExtensionsAsync");
 				dte = (DTE2)GetService(typeof(_DTE));
-				var cmdService = (EnvDTE.Commands2)dte.Commands;
+				var cmdService = (Commands2)dte.Commands;
 
 				var f1HelpCmd = cmdService.Item("Help.F1HELP");
 				// The F1 command and the second command share one handler, so both routes into
 				// help are intercepted.
-				var f1HelpEvent = cmdService.Events.get_CommandEvents(f1HelpCmd.Guid, f1HelpCmd.ID);
-				helpEvent = cmdService.Events.get_CommandEvents("{278C90C9-EFD6-47A6-A218-15E7DD720226}", 611);
+				var f1HelpEvent = dte.Events.get_CommandEvents(f1HelpCmd.Guid, f1HelpCmd.ID);
+				helpEvent = dte.Events.get_CommandEvents("{278C90C9-EFD6-47A6-A218-15E7DD720226}", 611);
 				f1HelpEvent.BeforeExecute += HelpEvent_BeforeExecute;
 				helpEvent.BeforeExecute += HelpEvent_BeforeExecute;
 				CommonUtils.PatchMSDNCommand(this);

@@ -1,5 +1,4 @@
 using System.Web;
-using EvteRio.HelpViewer.HelpLoader;
 
 namespace EvteRio.HelpViewer
 {

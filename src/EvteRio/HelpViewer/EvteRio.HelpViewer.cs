@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using EnvDTE80;
 using EnvDTE;
 using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.VCProject;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.ComponentModel.Design;
 using System.Windows.Forms;
@@ -116,6 +116,80 @@ namespace EvteRio.HelpViewer
 			// produces an empty dictionary.
 			if (v.Count > 0)
 				attributes["10tec-params"] = v;
+		}
+	}
+
+	public static class CommonUtils
+	{
+		/// <summary>
+		/// COM hands a context attribute's values over as an array typed object.
+		/// </summary>
+		public static IEnumerable<T> Cast<T>(this object values)
+		{
+			return System.Linq.Enumerable.Cast<T>((System.Collections.IEnumerable)values);
+		}
+		/// <summary>
+		/// Keys that differ only in case become one key holding both value lists.
+		/// </summary>
+		public static Dictionary<string /*Keyword*/, List<string>> LowerKeysInHCA(Dictionary<string /*Keyword*/, List<string>> attributes)
+		{
+			var ret = new Dictionary<string /*Keyword*/, List<string>>();
+			foreach (var el in attributes)
+			{
+				List<string> v;
+				string key = el.Key.ToLower();
+				if (!ret.TryGetValue(key, out v))
+					ret[key] = v = new List<string>();
+				v.AddRange(el.Value);
+			}
+			return ret;
+		}
+		static string TempFolder => Path.Combine(Path.GetTempPath(), HVConsts.AppName);
+		/// <summary>
+		/// Hands a request that carries the viewer parameters to the viewer through a command
+		/// file; returns false, so VS shows its own help, for any other request.
+		/// </summary>
+		public static bool ProcessIgridHelpContextAttributes(Dictionary<string /*Keyword*/, List<string>> attributes)
+		{
+			var p = HVRunParams.DecodeFromHCA(attributes);
+			if (p == null)
+				return false;
+			Directory.CreateDirectory(TempFolder);
+			string fileName = Path.Combine(TempFolder, Guid.NewGuid().ToString("N") + HVConsts.FileExtHvcmd);
+			var lines = new List<string>();
+			foreach (var el in p.GetAsHCA())
+				lines.AddRange(el.Value);
+			File.WriteAllLines(fileName, lines);
+			// The viewer ships beside the package.
+			string viewer = Path.Combine(Path.GetDirectoryName(typeof(CommonUtils).Assembly.Location), "EvteRio.HelpViewer.exe");
+			System.Diagnostics.Process.Start(viewer, "\"" + fileName + "\"");
+			return true;
+		}
+		public static void DeleteTempFolder()
+		{
+			if (Directory.Exists(TempFolder))
+				Directory.Delete(TempFolder, true);
+		}
+		public static void ShowError(Exception ex)
+		{
+			MessageBox.Show(ex.Message, HVConsts.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+		/// <summary>
+		/// F1 reaches the package only while the key runs Help.F1HELP; where the keyboard scheme
+		/// has given F1 to another help command, F1 is bound to Help.F1HELP again.
+		/// </summary>
+		public static void PatchMSDNCommand(AsyncPackage package)
+		{
+			ThreadHelper.ThrowIfNotOnUIThread("PatchMSDNCommand");
+			var dte = (DTEEvents)((IServiceProvider)package).GetService(typeof(_DTE));
+			var cmd = dte.Commands.Item("Help.F1HELP");
+			var bindings = (object[])cmd.Bindings;
+			if (Array.IndexOf(bindings, "Global::F1") >= 0)
+				return;
+			var newBindings = new object[bindings.Length + 1];
+			bindings.CopyTo(newBindings, 0);
+			newBindings[bindings.Length] = "Global::F1";
+			cmd.Bindings = newBindings;
 		}
 	}
 }
