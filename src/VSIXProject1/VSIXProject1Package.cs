@@ -67,7 +67,7 @@ namespace VSIXProject1
 				var f1HelpCmd = cmdService.Item("Help.F1HELP");
 				// The F1 command and the second command share one handler, so both routes into
 				// help are intercepted.
-				var f1HelpEvent = dte.Events.get_CommandEvents(f1HelpCmd.Guid, f1HelpCmd.ID);
+				f1HelpEvent = dte.Events.get_CommandEvents(f1HelpCmd.Guid, f1HelpCmd.ID);
 				helpEvent = dte.Events.get_CommandEvents("{278C90C9-EFD6-47A6-A218-15E7DD720226}", 611);
 				f1HelpEvent.BeforeExecute += HelpEvent_BeforeExecute;
 				helpEvent.BeforeExecute += HelpEvent_BeforeExecute;
@@ -82,10 +82,10 @@ namespace VSIXProject1
 		}
 
 		/// <summary>
-		/// The CommandEvents object is kept in a field so the subscription stays alive; a
+		/// The CommandEvents objects are kept in fields so the subscriptions stay alive; a
 		/// local-only reference may be collected and stop raising events.
 		/// </summary>
-		private EnvDTE.CommandEvents helpEvent;
+		private EnvDTE.CommandEvents helpEvent, f1HelpEvent;
 		EnvDTE80.DTE2 dte;
 		private void HelpEvent_BeforeExecute(string Guid, int ID, object CustomIn, object CustomOut, ref bool CancelDefault)
 		{
@@ -101,11 +101,10 @@ namespace VSIXProject1
 			highlightedWordAttribute.HighPriorityAttributes?.Refresh();
 			// Context attributes and high-priority attributes are merged so that keywords from
 			// either source can supply the vendor parameters; Union removes only duplicates that
-			// compare as the same object.
+			// compare as the same object, so attributes that share a name are grouped into one entry
+			// holding the values of both.
 			var temp = highlightedWordAttribute.Cast<ContextAttribute>().Union((highlightedWordAttribute.HighPriorityAttributes?.Cast<ContextAttribute>()) ?? Enumerable.Empty<ContextAttribute>());
-			// ToDictionary throws if two attributes share a name, which would end the handler
-			// before the default help is cancelled.
-			if (CommonUtils.ProcessIgridHelpContextAttributes(temp.ToDictionary(key => key.Name, el => el.Values.Cast<string>().ToList())))
+			if (CommonUtils.ProcessIgridHelpContextAttributes(temp.GroupBy(el => el.Name).ToDictionary(key => key.Key, g => g.SelectMany(el => el.Values.Cast<string>()).ToList())))
 				CancelDefault = true;
 		}
 
