@@ -51,20 +51,19 @@ namespace VSIXProject1
 			// DTE and command events must be used on the UI thread, so initialization switches
 			// there first.
 			await this.JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
-			await InitSearchExtensionsAsync();
+			await InitHelpEventsAsync();
 		}
 
-		public Task InitSearchExtensionsAsync()
+		public Task InitHelpEventsAsync()
 		{
 			// Any failure during setup is shown to the user instead of failing package
 			// initialization.
 			try
 			{
-				ThreadHelper.ThrowIfNotOnUIThread("InitSearchExtensionsAsync");
+				ThreadHelper.ThrowIfNotOnUIThread("InitHelpEventsAsync");
 				dte = (DTE2)GetService(typeof(_DTE));
-				var cmdService = (Commands2)dte.Commands;
 
-				var f1HelpCmd = cmdService.Item("Help.F1HELP");
+				var f1HelpCmd = dte.Commands.Item("Help.F1HELP");
 				// The F1 command and the second command share one handler, so both routes into
 				// help are intercepted.
 				f1HelpEvent = dte.Events.get_CommandEvents(f1HelpCmd.Guid, f1HelpCmd.ID);
@@ -92,19 +91,19 @@ namespace VSIXProject1
 			ThreadHelper.ThrowIfNotOnUIThread("HelpEvent_BeforeExecute");
 			// ContextAttributes is read on each request because the help keywords follow the
 			// active window and selection at the moment F1 is pressed.
-			var highlightedWordAttribute = dte.ActiveWindow.DTE.ContextAttributes;
-			if (highlightedWordAttribute == null)
+			var contextAttributes = dte.ActiveWindow.DTE.ContextAttributes;
+			if (contextAttributes == null)
 				return;
 			// Refresh is called before enumerating so the attributes reflect the current caret
 			// context rather than a stale snapshot.
-			highlightedWordAttribute.Refresh();
-			highlightedWordAttribute.HighPriorityAttributes?.Refresh();
+			contextAttributes.Refresh();
+			contextAttributes.HighPriorityAttributes?.Refresh();
 			// Context attributes and high-priority attributes are merged so that keywords from
 			// either source can supply the vendor parameters; Union removes only duplicates that
 			// compare as the same object, so attributes that share a name are grouped into one entry
 			// holding the values of both.
-			var temp = highlightedWordAttribute.Cast<ContextAttribute>().Union((highlightedWordAttribute.HighPriorityAttributes?.Cast<ContextAttribute>()) ?? Enumerable.Empty<ContextAttribute>());
-			if (CommonUtils.ProcessIgridHelpContextAttributes(temp.GroupBy(el => el.Name).ToDictionary(key => key.Key, g => g.SelectMany(el => el.Values.Cast<string>()).ToList())))
+			var attributes = contextAttributes.Cast<ContextAttribute>().Union((contextAttributes.HighPriorityAttributes?.Cast<ContextAttribute>()) ?? Enumerable.Empty<ContextAttribute>());
+			if (CommonUtils.ProcessIgridHelpContextAttributes(attributes.GroupBy(el => el.Name).ToDictionary(g => g.Key, g => g.SelectMany(el => el.Values.Cast<string>()).ToList())))
 				CancelDefault = true;
 		}
 

@@ -20,7 +20,7 @@ namespace VSIXProject1.Tests
         /// </summary>
         static Dictionary<string, List<string>> F1Request(params (string Name, object Values)[] attributes)
         {
-            return attributes.GroupBy(el => el.Name).ToDictionary(key => key.Key, g => g.SelectMany(el => el.Values.Cast<string>()).ToList());
+            return attributes.GroupBy(el => el.Name).ToDictionary(g => g.Key, g => g.SelectMany(el => el.Values.Cast<string>()).ToList());
         }
 
         [Fact]
