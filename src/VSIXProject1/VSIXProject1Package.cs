@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EnvDTE80;
 using EnvDTE;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Task = System.Threading.Tasks.Task;
 using EvteRio.HelpViewer;
@@ -28,7 +29,7 @@ namespace VSIXProject1
 	/// </para>
 	/// </remarks>
 	[PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
-	[ProvideAutoLoad("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}", PackageAutoLoadFlags.BackgroundLoad)]
+	[ProvideAutoLoad(VSConstants.UICONTEXT.SolutionExists_string, PackageAutoLoadFlags.BackgroundLoad)]
 	[Guid(VSIXProject1Package.PackageGuidString)]
 	public sealed class VSIXProject1Package : AsyncPackage
 	{
