@@ -8,7 +8,6 @@ using Microsoft.VisualStudio.Shell.Interop;
 using System.ComponentModel.Design;
 using System.Windows.Forms;
 using Task = System.Threading.Tasks.Task;
-using DTEEvents = EnvDTE80.DTE2;/*EnvDTE.DTE*/
 using System.Runtime.CompilerServices;
 using Microsoft.VisualStudio;
 using System.Web;
@@ -181,7 +180,7 @@ namespace EvteRio.HelpViewer
 		public static void PatchMSDNCommand(AsyncPackage package)
 		{
 			ThreadHelper.ThrowIfNotOnUIThread("PatchMSDNCommand");
-			var dte = (DTEEvents)((IServiceProvider)package).GetService(typeof(_DTE));
+			var dte = (DTE2)((IServiceProvider)package).GetService(typeof(_DTE));
 			var cmd = dte.Commands.Item("Help.F1HELP");
 			var bindings = (object[])cmd.Bindings;
 			if (Array.IndexOf(bindings, "Global::F1") >= 0)
