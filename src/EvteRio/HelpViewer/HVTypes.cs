@@ -14,7 +14,7 @@ namespace EvteRio.HelpViewer
         public bool IsPercent => this.Kind == HVHtmlNodeDimensionKind.Percent;
         public override string ToString()
         {
-            return "{" + string.Format("Kind={0}, OriginalValue={1}, IntValue={2}", this.Kind, this.OriginalValue, this.IntValue) + "}";
+            return string.Format("{{Kind={0}, OriginalValue={1}, IntValue={2}}}", this.Kind, this.OriginalValue, this.IntValue);
         }
         /// <summary>
         /// A bare number and a px value both count as pixels; InvalidPx, Percent and Other do not.
